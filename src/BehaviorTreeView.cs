@@ -235,7 +235,11 @@ namespace BehaviorTreeTool
 			m_dragBranch = 0;
 			m_dragAttachMode = NodeAttachMode.None;
 
-			m_layerOutManager.MarkLayoutChanged();
+			// The root is centred by its laid-out box, so the new tree is laid out first.
+			using ( Graphics graphics = CreateGraphics() )
+			{
+				m_layerOutManager.UpdateLayout( graphics );
+			}
 			CenterNode( m_rootNode );
 
 			// Handlers are hooked on the whole tree again because the loaded nodes have not been
