@@ -512,9 +512,9 @@ namespace BehaviorTreeTool
 
 			e.Effect = DragDropEffects.None;
 
-			// KeyState bit 1 is the left mouse button, so a drop is offered only while it is held
-			// over a node.
-			if ( m_dragTargetNode != null && ( e.KeyState & 1 ) > 0 ) //如果满足了最低配置
+			// A drop is offered only while the left mouse button is held over a node. The button is
+			// read from Control.MouseButtons, since Mono leaves KeyState at 0.
+			if ( m_dragTargetNode != null && ( MouseButtons & MouseButtons.Left ) != 0 ) //如果满足了最低配置
 			{
 				m_dragTargetNode.IsSelected = true;
 				e.Effect = DragDropEffects.Move;
