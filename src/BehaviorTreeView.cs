@@ -380,9 +380,9 @@ namespace BehaviorTreeTool
 				}
 				else if ( m_dragSourceNodeConfig != null )
 				{
-					// A node type dragged in from the list may wrap the target only if its style
-					// allows at least one child.
-					leftEnabled = m_dragSourceNodeConfig.Style.m_maxChildrenCount > 0 ;
+					// A node type dragged in from the list may wrap a target that has a parent, and
+					// only if its style allows at least one child.
+					leftEnabled = m_dragSourceNodeConfig.Style.m_maxChildrenCount > 0 && m_dragTargetNode.Parent != null ;
 				}
 
 				// The attach mode is worked out while painting. The drop and mouse-up handlers
