@@ -78,7 +78,10 @@ namespace BehaviorTreeTool
 			{
 				m_pickingNode.IsSelected = true;
 
-				toolTip.Show( node.ToolTip , this );
+				// Shown just below the pointer: Mono places a tip shown without a point under the
+				// pointer, where it hides itself at once.
+				Point pointer = PointToClient( MousePosition );
+				toolTip.Show( node.ToolTip , this , pointer.X , pointer.Y + 20 );
 			}
 			else
 			{
