@@ -718,8 +718,10 @@ namespace BehaviorTreeTool
 
 				if ( m_dragBranch == 1 ) //拖拽分支
 				{
-					// Control-drag inserts a clone, so the original branch stays where it was.
+					// Control-drag inserts a clone, so the original branch stays where it was. The
+					// copy is wired like any new node.
 					draggedNode = draggedNode.CloneBranch();
+					InitTreeEvent( draggedNode );
 				}
 				else if ( m_dragBranch == 2 ) //连接分支
 				{
