@@ -811,11 +811,11 @@ namespace BehaviorTreeTool
 									draggedNode.Parent.RemoveChild( draggedNode );
 								}
 
-								m_dragTargetNode.Parent.InsertChild( draggedNode , nodeIndexOfParent );
+								m_dragTargetNode.Parent.InsertChild( draggedNode , m_dragTargetNode.IndexOfParent() );
 							}
 							else if ( draggedNode.RemoveFromTree( null ) )
 							{
-								m_dragTargetNode.Parent.InsertChild( draggedNode , nodeIndexOfParent );
+								m_dragTargetNode.Parent.InsertChild( draggedNode , m_dragTargetNode.IndexOfParent() );
 							}
 						}
 					}; break;
@@ -831,11 +831,11 @@ namespace BehaviorTreeTool
 									draggedNode.Parent.RemoveChild( draggedNode );
 								}
 
-								m_dragTargetNode.Parent.InsertChild( draggedNode , nodeIndexOfParent + 1 );
+								m_dragTargetNode.Parent.InsertChild( draggedNode , m_dragTargetNode.IndexOfParent() + 1 );
 							}
 							else if ( draggedNode.RemoveFromTree( null ) )
 							{
-								m_dragTargetNode.Parent.InsertChild( draggedNode , nodeIndexOfParent + 1 );
+								m_dragTargetNode.Parent.InsertChild( draggedNode , m_dragTargetNode.IndexOfParent() + 1 );
 							}
 						}
 					}; break;
