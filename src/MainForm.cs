@@ -12,7 +12,7 @@ namespace BehaviorTreeTool
 		static MainForm m_instance;
 
 		TreeView m_nodeList;
-		BehaviorTreeView m_treeView;
+		BehaviorTreeView m_behaviorTreeView;
 		PropertyWnd m_propertyWnd;
 
 		public static MainForm GetInstance()
@@ -30,8 +30,8 @@ namespace BehaviorTreeTool
 			Text = "BehaviorTreeTool";
 			Size = new System.Drawing.Size( 1000 , 600 );
 
-			m_treeView = new BehaviorTreeView();
-			m_treeView.Dock = DockStyle.Fill;
+			m_behaviorTreeView = new BehaviorTreeView();
+			m_behaviorTreeView.Dock = DockStyle.Fill;
 
 			m_nodeList = new TreeView();
 			m_nodeList.Dock = DockStyle.Left;
@@ -49,7 +49,7 @@ namespace BehaviorTreeTool
 				item.Tag = config;
 			}
 
-			Controls.Add( m_treeView );
+			Controls.Add( m_behaviorTreeView );
 			Controls.Add( m_nodeList );
 			Controls.Add( m_propertyWnd );
 		}
@@ -66,7 +66,7 @@ namespace BehaviorTreeTool
 		{
 			base.OnLoad( e );
 
-			m_treeView.ReloadContents();
+			m_behaviorTreeView.ReloadContents();
 		}
 
 		//从结点列表拖出结点类型
