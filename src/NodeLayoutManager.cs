@@ -78,8 +78,9 @@ namespace BehaviorTreeTool
 					}
 				}
 
-				top = y + ( childY - SiblingSpace - y - NodeHeight ) * 0.5f;
-				node.LayerOutBox = new RectangleF( x , y , right - x , childY - SiblingSpace - y );
+				float columnHeight = childY - SiblingSpace - y;
+				top = y + ( columnHeight - NodeHeight ) * 0.5f;
+				node.LayerOutBox = new RectangleF( x , y , right - x , columnHeight );
 			}
 			else
 			{
