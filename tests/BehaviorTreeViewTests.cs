@@ -82,7 +82,7 @@ namespace BehaviorTreeTool.Tests
 		}
 		static void DropFromList( string type , PointF to )
 		{
-			TreeNode item = NodeList.Nodes.Cast<TreeNode>().Single( n => n.Text == type );
+			TreeNode item = Item( type );
 			Point screen = View.PointToScreen( Point.Round( to ) );
 			DragEventArgs args = new DragEventArgs( new DataObject( item ) , 1 , screen.X , screen.Y , DragDropEffects.All , DragDropEffects.None );
 			Call( "OnDragEnter" , args );
@@ -107,7 +107,11 @@ namespace BehaviorTreeTool.Tests
 		}
 		static BehaviorTreeNodeConfig Config( string type )
 		{
-			return (BehaviorTreeNodeConfig)NodeList.Nodes.Cast<TreeNode>().Single( n => n.Text == type ).Tag;
+			return (BehaviorTreeNodeConfig)Item( type ).Tag;
+		}
+		static TreeNode Item( string type )
+		{
+			return NodeList.Nodes.Cast<TreeNode>().Single( n => n.Text == type );
 		}
 		void Reload()
 		{
