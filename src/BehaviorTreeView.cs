@@ -154,7 +154,7 @@ namespace BehaviorTreeTool
 			if ( m_dragTargetNode == node )
 				return;
 
-			if ( m_dragTargetNode != null )
+			if ( m_dragTargetNode != null && m_dragTargetNode != m_selectedNode && m_dragTargetNode != m_pickingNode )
 			{
 				m_dragTargetNode.IsSelected = false;
 			}
