@@ -605,7 +605,7 @@ namespace BehaviorTreeTool
 		internal void CenterNode( NodeViewData node )
 		{
 			RectangleF boundingBox = node.BoundingBox;
-			float height = ( boundingBox.Height <= 0 ? 0 : boundingBox.Height );
+			float height = ( boundingBox.Height <= 0 ? 0 : boundingBox.Height ) * m_layerOutManager.Scale;
 			//源坐标
 			PointF rootOffset = new PointF( 20 , ClientSize.Height * 0.5f - height * 0.5f );
 			//目标坐标
