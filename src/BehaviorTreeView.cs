@@ -296,7 +296,7 @@ namespace BehaviorTreeTool
 
 			// Pointer position in graph coordinates. Both the attach-arrow hit tests and the
 			// dragged preview below use it.
-			PointF mouseForSelectedNodes = m_layerOutManager.ViewToGraph( m_lastMousePosition );
+			PointF graphMousePosition = m_layerOutManager.ViewToGraph( m_lastMousePosition );
 
 			// Layout is only recomputed when marked dirty, and it needs the paint Graphics, so it
 			// happens here rather than when nodes change.
@@ -305,7 +305,7 @@ namespace BehaviorTreeTool
 				m_layerOutManager.UpdateLayout( e.Graphics );
 			}
 
-			m_layerOutManager.DrawGraph( e.Graphics , mouseForSelectedNodes ); //绘制里层中所有结点
+			m_layerOutManager.DrawGraph( e.Graphics , graphMousePosition ); //绘制里层中所有结点
 
 			if ( m_dragTargetNode != null )
 			{
@@ -400,7 +400,7 @@ namespace BehaviorTreeTool
 					arrow[1] = new PointF( targetCenterX , topRect.Top + 6.0f );
 					arrow[2] = new PointF( targetCenterX + arrowSize , topRect.Bottom - 6.0f );
 
-					if ( topRect.Contains( mouseForSelectedNodes ) )
+					if ( topRect.Contains( graphMousePosition ) )
 					{
 						m_dragAttachMode = NodeAttachMode.Top;
 
@@ -420,7 +420,7 @@ namespace BehaviorTreeTool
 
 					// Each later direction checks for None first, so overlapping corners resolve
 					// in the order top, bottom, left, right.
-					if ( m_dragAttachMode == NodeAttachMode.None && bottomRect.Contains( mouseForSelectedNodes ) )
+					if ( m_dragAttachMode == NodeAttachMode.None && bottomRect.Contains( graphMousePosition ) )
 					{
 						m_dragAttachMode = NodeAttachMode.Bottom;
 
@@ -438,7 +438,7 @@ namespace BehaviorTreeTool
 					arrow[1] = new PointF( leftRect.Right - 6.0f , leftRect.Bottom - 6.0f );
 					arrow[2] = new PointF( leftRect.Left + 6.0f , leftRect.Top + leftRect.Height * 0.5f );
 
-					if ( m_dragAttachMode == NodeAttachMode.None && leftRect.Contains( mouseForSelectedNodes ) )
+					if ( m_dragAttachMode == NodeAttachMode.None && leftRect.Contains( graphMousePosition ) )
 					{
 						m_dragAttachMode = NodeAttachMode.Left;
 
@@ -456,7 +456,7 @@ namespace BehaviorTreeTool
 					arrow[1] = new PointF( rightRect.Right - 6.0f , rightRect.Top + rightRect.Height * 0.5f );
 					arrow[2] = new PointF( rightRect.Left + 6.0f , rightRect.Bottom - 6.0f );
 
-					if ( m_dragAttachMode == NodeAttachMode.None && rightRect.Contains( mouseForSelectedNodes ) )
+					if ( m_dragAttachMode == NodeAttachMode.None && rightRect.Contains( graphMousePosition ) )
 					{
 						m_dragAttachMode = NodeAttachMode.Right;
 
@@ -476,10 +476,10 @@ namespace BehaviorTreeTool
 				// The preview is anchored at the pointer and centred on it vertically. It is drawn
 				// at half the main scale, set in OnMouseMove.
 				m_movedNodeGraph.Offset = new PointF( 
-						m_layerOutManager.Offset.X + mouseForSelectedNodes.X * m_layerOutManager.Scale ,
-						m_layerOutManager.Offset.Y + mouseForSelectedNodes.Y * m_layerOutManager.Scale - m_movedNodeGraph.RootNode.LayerOutBox.Height * 0.5f * m_movedNodeGraph.Scale );
+						m_layerOutManager.Offset.X + graphMousePosition.X * m_layerOutManager.Scale ,
+						m_layerOutManager.Offset.Y + graphMousePosition.Y * m_layerOutManager.Scale - m_movedNodeGraph.RootNode.LayerOutBox.Height * 0.5f * m_movedNodeGraph.Scale );
 
-				m_movedNodeGraph.DrawGraph( e.Graphics , mouseForSelectedNodes );
+				m_movedNodeGraph.DrawGraph( e.Graphics , graphMousePosition );
 			}
 		}
 		//当从树形菜单托拽时
