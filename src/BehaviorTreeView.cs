@@ -698,7 +698,7 @@ namespace BehaviorTreeTool
 		{
 			// One wheel notch (Delta 120) changes the scale by 0.12. A step that would leave the
 			// range 0.5 to 4 is dropped whole rather than clamped.
-			float scale = m_layerOutManager.Scale + ( 1.0f * 0.001f ) * e.Delta;
+			float scale = m_layerOutManager.Scale + 0.001f * e.Delta;
 
 			if ( scale < 0.5f || scale > 4 )
 			{
